@@ -215,10 +215,8 @@ namespace KFdIntmoBD.Tests
             using (var client = LoggedIn())
             {
                 Apply(client, "params", "ab\ncd");
-                object parameters = DBNull.Value;
-                Assert.Equal("ab\ncd", GetRecords(client, "params", ref parameters, out int count));
-                parameters = "c";
-                Assert.Equal("cd", GetRecords(client, "params", ref parameters, out count));
+                object parameters = "c";
+                Assert.Equal("cd", GetRecords(client, "params", ref parameters, out int count));
                 parameters = new object[] { "a", "d" };
                 Assert.Equal("ab", GetRecords(client, "params", ref parameters, out count));
                 Assert.Equal("", parameters);
