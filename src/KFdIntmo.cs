@@ -305,13 +305,16 @@ namespace KFdIntmoBD
 
         #region IOleSQLServer Members
         /// <summary>
-        /// Creates a new channel each time it is called; the previous channel is replaced without
-        /// being closed.
+        /// Creates a new channel each time it is called; the previous channel is aborted first.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ProxyServer>(valueA, valueB).Channel;
         }
 
