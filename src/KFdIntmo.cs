@@ -303,7 +303,7 @@ namespace KFdIntmoBD
 
         #endregion
 
-        #region IOleSQLServer Members
+        #region IKFdIntmo Members
         /// <summary>
         /// Creates a new channel each time it is called; the previous channel is aborted first.
         /// </summary>
