@@ -12,7 +12,7 @@ namespace KFdIntmoBD
     public interface IKFdIntmo
     {
         ///<summary>
-        /// Funci—n para cargar dinamicamente el objeto Acceso al nivel negocios (Localizador)
+        /// Función para cargar dinamicamente el objeto Acceso al nivel negocios (Localizador)
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
 
@@ -25,7 +25,7 @@ namespace KFdIntmoBD
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         ///<summary>
-        /// Funci—n que expone el generico del Appserver.
+        /// Función que expone el generico del Appserver.
         /// </summary>
         int Generic(object pDataIN, out object pDataOUT);
         /// <summary>
