@@ -33,8 +33,8 @@ namespace KFdIntmoBD
         /// Connection settings kept from Set_Appserver so a reconnect can rebuild the channel the
         /// same way.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         /// <summary>
         /// Text appended to the exception type name when a timeout or connection loss is reported
         /// without a retry.
@@ -309,8 +309,8 @@ namespace KFdIntmoBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_port = valueB;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
@@ -576,7 +576,7 @@ namespace KFdIntmoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // ProgramLogin returns 0 on connection failure or timeout rather than throwing, so
             // those cases do not stop the retry that follows this call.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
