@@ -39,7 +39,7 @@ namespace KFdIntmoBD
         /// Text appended to the exception type name when a timeout or connection loss is reported
         /// without a retry.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #region Midas.IAppServer Members
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace KFdIntmoBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -210,7 +210,7 @@ namespace KFdIntmoBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -234,7 +234,7 @@ namespace KFdIntmoBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -265,7 +265,7 @@ namespace KFdIntmoBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace KFdIntmoBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -384,11 +384,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + Message);
+                throw new COMException(excep.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -412,11 +412,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + "  " + Message);
+                throw new COMException(excep.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -435,11 +435,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + "  " + Message);
+                throw new COMException(excep.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -461,11 +461,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + "  " + Message);
+                throw new COMException(excep.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -487,11 +487,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + "  " + Message);
+                throw new COMException(excep.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -511,11 +511,11 @@ namespace KFdIntmoBD
             }
             catch (CommunicationException excep)
             {
-                throw new COMException(excep.GetType().FullName + "  " + Message);
+                throw new COMException(excep.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
