@@ -95,8 +95,7 @@ namespace KFdIntmoBD
                 Params = "";
             }
             object[] parametros;
-            // The DBNull test is always true here, since no array is DBNull.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 parametros = (object[])Params;
             }
