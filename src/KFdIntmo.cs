@@ -326,9 +326,7 @@ namespace KFdIntmoBD
             try
             {
                 g_data_in = p_data_in;
-                var param = (object[])p_data_in;
-
-                var resp = com.ProgramLogin(param, out object[] respOut, out p_txtError);
+                var resp = com.ProgramLogin((object[])p_data_in, out object[] respOut, out p_txtError);
                 p_data_out = respOut;
                 return resp;
             }
@@ -450,8 +448,7 @@ namespace KFdIntmoBD
         {
             try
             {
-                object[] pCodPrograma = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(pCodPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] respOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] respOut);
                 pDataOUT = respOut;
             }
             catch (FaultException excep)
@@ -475,10 +472,7 @@ namespace KFdIntmoBD
         {
             try
             {
-                object[] paramIn = (object[])pDataIN;
-
-                var resp = com.GenerarRMT(paramIn);
-                return resp;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException excep)
             {
@@ -501,8 +495,7 @@ namespace KFdIntmoBD
         {
             try
             {
-                object[] paramIn = (object[])pDataIN;
-                com.AsignaEmpresa(paramIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException excep)
             {
@@ -528,13 +521,10 @@ namespace KFdIntmoBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] paramIn;
             object[] respOut;
             try
             {
-                paramIn = (object[])pDataIN;
-
-                var resp = com.EjecutarSQL(paramIn, out respOut, out pStError);
+                var resp = com.EjecutarSQL((object[])pDataIN, out respOut, out pStError);
                 pDataOUT = respOut;
                 return resp;
             }
@@ -545,17 +535,14 @@ namespace KFdIntmoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                paramIn = (object[])pDataIN;
-
-                var resp = com.EjecutarSQL(paramIn, out respOut, out pStError);
+                var resp = com.EjecutarSQL((object[])pDataIN, out respOut, out pStError);
                 pDataOUT = respOut;
                 return resp;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                paramIn = (object[])pDataIN;
-                var resp = com.EjecutarSQL(paramIn, out respOut, out pStError);
+                var resp = com.EjecutarSQL((object[])pDataIN, out respOut, out pStError);
                 pDataOUT = respOut;
                 return resp;
             }
