@@ -34,7 +34,7 @@ namespace KFdIntmoBD
         /// <returns>DateTime de la fecha del servidor en formato DateTime.Now</returns>
         DateTime BuscarFechaServidor();
         /// <summary>
-        /// The remaining calls return errors to the caller without reconnecting.
+        /// This call and the three after it return errors to the caller without reconnecting.
         /// </summary>
         void ActualizarSalidas(string pStCodProg);
         /// <summary>
